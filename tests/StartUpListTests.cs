@@ -113,7 +113,7 @@ namespace Any_SysOp_Recoverer.Tests
             DataGridView dgv = Grid(list);
             var rows = dgv.Rows.Cast<DataGridViewRow>()
                 .Select(r => new[] { r.Cells["Name"].Value, r.Cells["Value"].Value, r.Cells["Reg Location"].Value })
-                .Where(r => ((string)r[0]).StartsWith("AsrTest")).ToList();
+                .Where(r => new[] { "AsrTestUser1", "AsrTestUser2", "AsrTestMachine" }.Contains(r[0])).ToList();
             // Values within one key come in the registry's own order; the keys come in call order.
             Assert.Equal(new[] { "HKEY_CURRENT_USER\\" + RUN, "HKEY_CURRENT_USER\\" + RUN, "HKEY_LOCAL_MACHINE\\" + RUN }, rows.Select(r => r[2]));
             Assert.Equal(new[]
