@@ -216,10 +216,12 @@ namespace Any_SysOp_Recoverer
             m_dtStartupItems.Columns.Add(FLD_NAME);
             m_dtStartupItems.Columns.Add(FLD_VALUE);
             m_dtStartupItems.Columns.Add(FLD_REG_LOCATION);
-            // Rows appear in call order: user Run, machine Run, then the user's Wow6432Node Run.
+            // Rows appear in call order: user Run, machine Run, then the user's and the machine's
+            // Wow6432Node Run.
             GetItems(Registry.CurrentUser, RUN_FOLDER_32_BIT);
             GetItems(Registry.LocalMachine, RUN_FOLDER_32_BIT);
             GetItems(Registry.CurrentUser, RUN_FOLDER_64_BIT);
+            GetItems(Registry.LocalMachine, RUN_FOLDER_64_BIT);
             dgvStartupItems.DataSource = m_dtStartupItems;
             tssStatus.Text = "Total items : " + m_dtStartupItems.Rows.Count;
         }
@@ -291,10 +293,13 @@ namespace Any_SysOp_Recoverer
                     // Empty command values are skipped without opening anything.
                     if (strValue != string.Empty)
                     {
-                        // For "C:\Tools\run.exe" in quotes, the cut at the last backslash keeps
-                        // "C:\Tools with a stray quote, which the next line trims and re-quotes.
+                        // The cut is at the last backslash before ".exe", so a path among the
+                        // arguments is passed over; with no ".exe", at the last backslash. For
+                        // "C:\Tools\run.exe" in quotes it keeps "C:\Tools with a stray quote, which
+                        // the next line trims and re-quotes.
                         // With no backslash, LastIndexOf gives -1 and Substring throws.
-                        string strFolder = strValue.Substring(0, strValue.LastIndexOf('\\'));
+                        int iExeIndex = strValue.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
+                        string strFolder = strValue.Substring(0, strValue.LastIndexOf('\\', iExeIndex < 0 ? strValue.Length - 1 : iExeIndex));
                         strFolder = "\"" + strFolder.Trim('"') + "\"";
                         System.Diagnostics.Process.Start("explorer.exe", strFolder);
                     }
@@ -316,6 +321,7 @@ namespace Any_SysOp_Recoverer
         private void tsmiOpenRegFolder_Click(object sender, EventArgs e)
         {
             string strValue = string.Empty;
+            RegistryKey rk = null;
             try
             {
                 if (dgvStartupItems.Rows.Count > 0)
@@ -324,20 +330,24 @@ namespace Any_SysOp_Recoverer
                     strValue = dgvStartupItems.Rows[iRowIndex].Cells[FLD_REG_LOCATION].Value.ToString();
                     // Regedit opens at the key named in this LastKey value, so the key is opened
                     // writable to set it before starting regedit.
-                    RegistryKey rk = Registry.CurrentUser.OpenSubKey(REG_CU_LAST_KEY_VISITED_FOLDER, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    rk = Registry.CurrentUser.OpenSubKey(REG_CU_LAST_KEY_VISITED_FOLDER, RegistryKeyPermissionCheck.ReadWriteSubTree);
 
                     if (rk != null)
                     {
-                        // LastKey is read when regedit starts, so a running instance is killed
-                        // first. Only the first one found is killed.
+                        // LastKey is read when regedit starts, so each running instance is
+                        // killed first, and waited for.
                         Process[] processesRegedit = Process.GetProcessesByName("regedit");
                         if (processesRegedit.Length > 0)
                         {
                             MessageBox.Show("Regedit is already open. he will be closed and reopened immidiately");
-                            processesRegedit[0].Kill();
+                            foreach (Process processRegedit in processesRegedit)
+                            {
+                                processRegedit.Kill();
+                                processRegedit.WaitForExit();
+                            }
                         }
-                        // Written after the kill so the new path is in place when the fresh
-                        // regedit starts.
+                        // Written after the old regedit has exited so the new path is in place
+                        // when the fresh regedit starts.
                         rk.SetValue(REG_CU_LAST_KEY_VISITED_KEY, strValue, RegistryValueKind.String);
                         System.Diagnostics.Process.Start("regedit.exe");
                     }
@@ -352,6 +362,13 @@ namespace Any_SysOp_Recoverer
                 }
 
                 MessageBox.Show(strErrorMessage, Program.SOFTWARENAME, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            }
+            finally
+            {
+                if (rk != null)
+                {
+                    rk.Close();
+                }
             }
         }
 

@@ -15,6 +15,7 @@ namespace Any_SysOp_Recoverer.Tests
     public class StartUpListTests : IDisposable
     {
         private const string RUN = "Software\\Microsoft\\Windows\\CurrentVersion\\Run";
+        private const string WOW_RUN = "Software\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Run";
         private const string REGEDIT = "Software\\Microsoft\\Windows\\CurrentVersion\\Applets\\Regedit";
         private readonly string m_strLog = Path.GetTempFileName();
         private readonly object m_oldLastKey;
@@ -35,8 +36,9 @@ namespace Any_SysOp_Recoverer.Tests
         {
             m_main?.Dispose();
             foreach (RegistryKey root in new[] { Registry.CurrentUser, Registry.LocalMachine })
+            foreach (string key in new[] { RUN, WOW_RUN })
             {
-                using (RegistryKey rk = root.CreateSubKey(RUN))
+                using (RegistryKey rk = root.CreateSubKey(key))
                 {
                     foreach (string name in rk.GetValueNames().Where(n => n.StartsWith("AsrTest")))
                     {
@@ -58,9 +60,9 @@ namespace Any_SysOp_Recoverer.Tests
             File.Delete(m_strLog);
         }
 
-        private static void Write(RegistryKey p_root, string p_strName, string p_strValue)
+        private static void Write(RegistryKey p_root, string p_strName, string p_strValue, string p_strKey = RUN)
         {
-            using (RegistryKey rk = p_root.CreateSubKey(RUN))
+            using (RegistryKey rk = p_root.CreateSubKey(p_strKey))
             {
                 rk.SetValue(p_strName, p_strValue);
             }
@@ -107,18 +109,20 @@ namespace Any_SysOp_Recoverer.Tests
             Write(Registry.CurrentUser, "AsrTestUser1", "C:\\a\\one.exe");
             Write(Registry.CurrentUser, "AsrTestUser2", "C:\\b\\two.exe /x");
             Write(Registry.LocalMachine, "AsrTestMachine", "C:\\c\\three.exe");
+            Write(Registry.LocalMachine, "AsrTestMachine32", "C:\\d\\four.exe", WOW_RUN);
 
             StartUpList list = OpenList();
 
             DataGridView dgv = Grid(list);
             var rows = dgv.Rows.Cast<DataGridViewRow>()
                 .Select(r => new[] { r.Cells["Name"].Value, r.Cells["Value"].Value, r.Cells["Reg Location"].Value })
-                .Where(r => new[] { "AsrTestUser1", "AsrTestUser2", "AsrTestMachine" }.Contains(r[0])).ToList();
+                .Where(r => new[] { "AsrTestUser1", "AsrTestUser2", "AsrTestMachine", "AsrTestMachine32" }.Contains(r[0])).ToList();
             // Values within one key come in the registry's own order; the keys come in call order.
-            Assert.Equal(new[] { "HKEY_CURRENT_USER\\" + RUN, "HKEY_CURRENT_USER\\" + RUN, "HKEY_LOCAL_MACHINE\\" + RUN }, rows.Select(r => r[2]));
+            Assert.Equal(new[] { "HKEY_CURRENT_USER\\" + RUN, "HKEY_CURRENT_USER\\" + RUN, "HKEY_LOCAL_MACHINE\\" + RUN, "HKEY_LOCAL_MACHINE\\" + WOW_RUN }, rows.Select(r => r[2]));
             Assert.Equal(new[]
             {
                 new object[] { "AsrTestMachine", "C:\\c\\three.exe", "HKEY_LOCAL_MACHINE\\" + RUN },
+                new object[] { "AsrTestMachine32", "C:\\d\\four.exe", "HKEY_LOCAL_MACHINE\\" + WOW_RUN },
                 new object[] { "AsrTestUser1", "C:\\a\\one.exe", "HKEY_CURRENT_USER\\" + RUN },
                 new object[] { "AsrTestUser2", "C:\\b\\two.exe /x", "HKEY_CURRENT_USER\\" + RUN },
             }, rows.OrderBy(r => r[0]));
