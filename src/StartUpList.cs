@@ -234,7 +234,6 @@ namespace Any_SysOp_Recoverer
         {
             RegistryKey regKey = p_regKeyRoot;
             string[] aRegValues;
-            string strRegValue;
             DataRow dr;
             try
             {
@@ -245,9 +244,8 @@ namespace Any_SysOp_Recoverer
                     //Get all regvalues
                     aRegValues = regKey.GetValueNames();
                     //Use each regvalue to get the startup items 
-                    foreach (string item in aRegValues)
+                    foreach (string strRegValue in aRegValues)
                     {
-                        strRegValue = item;
                         //Create row and insert the data into the startup data table to be populated in the datagrid
                         dr = m_dtStartupItems.NewRow();
                         dr[FLD_NAME] = strRegValue;
